@@ -138,6 +138,8 @@ public class Prop : MonoBehaviour
 		tf.Rotate(Vector3.right, 5);
 		yield return new WaitForSeconds(flipDelay);
 		tf.Rotate(Vector3.right, 5);
+		yield return new WaitForSeconds(flipDelay);
+		tf.Rotate(Vector3.right, 5);
 
 		// Popped is set only after the full 90 degrees, so PropTop ignores floor hits made during
 		// the flip.
