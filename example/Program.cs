@@ -17,9 +17,10 @@ public static class Program
 		bool hit = false;
 		Stage.RunUntil(() =>
 		{
-			if (Stage.Landed() != landed)
+			GameObject newest = Stage.Landed();
+			if (newest != landed)
 			{
-				landed = Stage.Landed();
+				landed = newest;
 				landings++;
 				Print(scene, landed.name + " lands at y " + landed.transform.position.y);
 			}
@@ -36,7 +37,7 @@ public static class Program
 				Print(scene, "Player1 hits the prop at x " + standing[0].transform.position.x.ToString("F1"));
 				Stage.Hit(standing[0], "Player1");
 				Print(scene, "the top of the prop at x " + standing[1].transform.position.x.ToString("F1") + " hits the floor");
-				Stage.Hit(Array.Find(Object.FindObjectsOfType<PropTop>(), t => t.transform.parent == standing[1].transform), "Stage Floor");
+				Stage.Hit(Stage.TopOf(standing[1]), "Stage Floor");
 			}
 			return landings == 5;
 		}, 200);

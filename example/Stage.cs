@@ -72,6 +72,12 @@ public static class Stage
 		return landed;
 	}
 
+	/// <summary>The PropTop on the prop's child.</summary>
+	public static PropTop TopOf(Prop prop)
+	{
+		return Array.Find(Object.FindObjectsOfType<PropTop>(), t => t.transform.parent == prop.transform);
+	}
+
 	/// <summary>Hands the target a collision from an object on the layer, where the physics would.</summary>
 	public static void Hit(Component target, string layer)
 	{

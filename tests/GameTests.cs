@@ -17,11 +17,6 @@ public class GameTests
 		return Object.FindObjectsOfType<Prop>();
 	}
 
-	private PropTop TopOf(Prop prop)
-	{
-		return Array.Find(Object.FindObjectsOfType<PropTop>(), t => t.transform.parent == prop.transform);
-	}
-
 	private void RunUntilPropsStand()
 	{
 		Assert.True(Stage.RunUntil(() => Props().Length == 3 && Array.TrueForAll(Props(), p => p.Popped), 10));
@@ -142,12 +137,12 @@ public class GameTests
 		Assert.True(Stage.RunUntil(() => scene.CurrentProps == 1, 8));
 		Stage.RunUntil(() => false, 2 * Stage.frameTime);
 		Prop prop = Props()[0];
-		Stage.Hit(TopOf(prop), "Stage Floor");
+		Stage.Hit(Stage.TopOf(prop), "Stage Floor");
 		Stage.RunUntil(() => false, Stage.frameTime);
 		Assert.True(prop != null);
 		Assert.Equal("collision\ncollision with floor\n", log.ToString());
 		Assert.True(Stage.RunUntil(() => prop.Popped, 1));
-		Stage.Hit(TopOf(prop), "Stage Floor");
+		Stage.Hit(Stage.TopOf(prop), "Stage Floor");
 		Stage.RunUntil(() => false, Stage.frameTime);
 		Assert.True(prop == null);
 		Assert.EndsWith("collision\ncollision with floor\npopped\n", log.ToString());
