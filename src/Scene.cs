@@ -229,7 +229,7 @@ public class Scene : MonoBehaviour
 	{
 		for (int i = 0; i < indices.Length; i++)
 		{
-			int rand = Random.Range(0, propsThisScene - 1);
+			int rand = Random.Range(i, propsThisScene);
 			int temp = indices[i];
 			indices[i] = indices[rand];
 			indices[rand] = temp;
