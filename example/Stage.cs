@@ -78,11 +78,12 @@ public static class Stage
 		return Array.Find(Object.FindObjectsOfType<PropTop>(), t => t.transform.parent == prop.transform);
 	}
 
-	/// <summary>Hands the target a collision from an object on the layer, where the physics would.</summary>
+	/// <summary>Hands the target a collision from an object on the layer, and its push, where the physics would.</summary>
 	public static void Hit(Component target, string layer)
 	{
 		GameObject other = new GameObject(layer);
 		other.layer = LayerMask.NameToLayer(layer);
+		target.rigidbody?.AddForce(Vector3.forward);
 		target.gameObject.SendMessage("OnCollisionEnter", new Collision { gameObject = other });
 	}
 }

@@ -18,6 +18,7 @@ public class Prop : MonoBehaviour
 	private bool popped;
 	private Material material;
 	private bool fading;
+	private bool moved;
 
 	public bool Popped{get{return popped;}}
 	
@@ -72,8 +73,9 @@ public class Prop : MonoBehaviour
 	{
 		if (falling) {
 			// The fall counts as over once the tilt reaches 1 degree or less, or once the body has
-			// stopped moving.
-			if(tf.localEulerAngles.x <= 1 || rb.velocity == Vector3.zero){
+			// moved and stopped again: a knock-down's push moves it only at the next physics step.
+			moved |= rb.velocity != Vector3.zero;
+			if(tf.localEulerAngles.x <= 1 || (moved && rb.velocity == Vector3.zero)){
 				fading = true;
 				falling = false;
 			}

@@ -1,5 +1,6 @@
 // A plain stand-in for the Unity engine: only the members that the scripts in src/ call, and the
-// frame loop that runs them (Engine, for the host). No rendering, no physics simulation, no sound.
+// frame loop that runs them (Engine, for the host). No rendering, no physics simulation beyond a push
+// moving a body for one step, no sound.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -50,6 +51,12 @@ namespace UnityEngine
 			time += deltaTime;
 			// Routines started in this frame wait for the next one.
 			Routine[] waiting = routines.ToArray();
+			// The physics step comes before the scripts, as in Unity: a push moves its body for this step alone.
+			foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+			{
+				body.velocity = body.force * deltaTime;
+				body.force = Vector3.zero;
+			}
 			foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>())
 			{
 				if (b != null && b.enabled)
@@ -421,14 +428,16 @@ namespace UnityEngine
 	{
 	}
 
-	/// <summary>No simulation: velocity stays what it is set to, and gravity and forces move nothing.</summary>
+	/// <summary>No simulation: a force gives the body velocity at the next physics step, for that step alone; gravity moves nothing.</summary>
 	public class Rigidbody : Component
 	{
 		public bool useGravity = true;
 		public Vector3 velocity;
+		internal Vector3 force;
 
 		public void AddForce(Vector3 force)
 		{
+			this.force = this.force + force;
 		}
 	}
 
